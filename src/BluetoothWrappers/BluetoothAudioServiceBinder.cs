@@ -192,6 +192,24 @@ namespace BluetoothWrappers
         #endregion
 
         /// <summary>
+        /// Registers the handlers on the media service's events
+        /// </summary>
+        private BluetoothAudioServiceBinder()
+        {
+            _service.A2DPConnectionStateChanged += new IBTMediaServiceEvents_A2DPConnectionStateChangedEventHandler(service_A2DPConnectionStateChanged);
+            _service.AGPConnectionStateChanged += new IBTMediaServiceEvents_AGPConnectionStateChangedEventHandler(service_AGPConnectionStateChanged);
+            _service.MediaServiceStateChanged += new IBTMediaServiceEvents_MediaServiceStateChangedEventHandler(service_MediaServiceStateChanged);
+            _service.MediaDeviceStateChanged += new IBTMediaServiceEvents_MediaDeviceStateChangedEventHandler(service_MediaDeviceStateChanged);
+            _service.MediaControl += new IBTMediaServiceEvents_MediaControlEventHandler(service_MediaControl);
+            _service.HFAGPropertiesRequested += new IBTMediaServiceEvents_HFAGPropertiesRequestedEventHandler(service_HFAGPropertiesRequested);
+            _service.HFAGDTMFRequested += new IBTMediaServiceEvents_HFAGDTMFRequestedEventHandler(service_HFAGDTMFRequested);
+            _service.VDPConnectionStateChanged += new IBTMediaServiceEvents_VDPConnectionStateChangedEventHandler(service_VDPConnectionStateChanged);
+            _service.HFAGConnectionStateChanged += new IBTMediaServiceEvents_HFAGConnectionStateChangedEventHandler(service_HFAGConnectionStateChanged);
+            _service.AVDTProfileChanged += new IBTMediaServiceEvents_AVDTProfileChangedEventHandler(service_AVDTProfileChanged);
+            _service.HFAGCallStatusChanged += new IBTMediaServiceEvents_HFAGCallStatusChangedEventHandler(service_HFAGCallStatusChanged);
+        }
+
+        /// <summary>
         /// Gets instance of bluetooth audio service binder
         /// </summary>
         /// <returns>Instance of bluetooth audio service binder</returns>
