@@ -322,6 +322,33 @@ namespace btmsrvview
 
         }
 
+        private void initRemoteDeviceComplete(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Cancelled || _remoteDeviceMonitor.CancellationPending || State == UIState.Error)
+                return;
+
+            if (_remoteDevice != null)
+            {
+                labRemoteDevName.DataContext = _remoteDevice;
+                imgRemoteDevice.DataContext = _remoteDevice;
+                displayConnectedState(true);
+
+                // The radio reports the remote device going away; it is created once, with the
+                // device that the handler compares against.
+                if (_localRadio == null)
+                {
+                    _localRadio = new BTMDevMonSrv.CBTLocalRadioClass();
+                    _localRadio.DeviceChanged += new BTMDevMonSrv.IBTLocalRadioEvents_DeviceChangedEventHandler(onBluetoothDeviceChanged);
+                }
+
+                _serviceListMonitor.RunWorkerAsync();
+            }
+            else
+            {
+                ErrorText = (String)Application.Current.FindResource("BT_STR_INVALID_BT_ADDRESS_EXCEPTION");
+            }
+        }
+
         //if the remote device is disconnected, service view will be closed.
         private void onBluetoothDeviceChanged( Array psaAddress, int bAdded, String bstrGuid )
         {
@@ -539,6 +566,12 @@ namespace btmsrvview
             }
         }
 
+        private void hLinkService_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // The link's DataContext is the service of its list item.
+            invokeBluetoothGenericServiceConnectMethod((BluetoothGenericService)((Hyperlink)e.OriginalSource).DataContext);
+        }
+
 
 
         ////////////////////////////////////////////////////////////////////////////////////
@@ -684,6 +717,7 @@ namespace btmsrvview
                             // Ignore : object has already been removed
                         }
                         _servicePanel = new ServicePanel();
+                        _servicePanel.listViewServices.AddHandler(Hyperlink.ClickEvent, new RoutedEventHandler(hLinkService_Click));
                         stackPanelRight.Children.Add(_servicePanel);
                         break;
 
