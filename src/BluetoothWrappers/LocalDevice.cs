@@ -52,7 +52,8 @@ namespace BluetoothWrappers
         }
 
         /// <summary>
-        /// Reads the radio again and raises PropertyChanged for each property that changed.
+        /// Reads the radio again, stores every value, then raises PropertyChanged for each
+        /// property that changed.
         /// </summary>
         public void refreshDeviceInfo()
         {
@@ -60,19 +61,23 @@ namespace BluetoothWrappers
             bool available = _localRadio.Available;
             DeviceClass deviceClass = (DeviceClass)_localRadio.DeviceClass;
 
-            if (_name != name)
+            bool nameChanged = _name != name;
+            bool deviceClassChanged = _deviceClass != deviceClass;
+            bool availableChanged = _available != available;
+            _name = name;
+            _deviceClass = deviceClass;
+            _available = available;
+
+            if (nameChanged)
             {
-                _name = name;
                 NotifyPropertyChanged("Name");
             }
-            if (_deviceClass != deviceClass)
+            if (deviceClassChanged)
             {
-                _deviceClass = deviceClass;
                 NotifyPropertyChanged("DeviceClass");
             }
-            if (_available != available)
+            if (availableChanged)
             {
-                _available = available;
                 NotifyPropertyChanged("Available");
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using BluetoothWrappers;
 using Xunit;
@@ -16,6 +17,7 @@ namespace btmsrvview.Tests
             Environment.SetEnvironmentVariable("BTMSTACK_DEVICE_FILE", deviceFile);
 
             LocalDevice localDevice = LocalDevice.getLocalDevice();
+            localDevice.refreshDeviceInfo();
             List<string> changed = new List<string>();
             localDevice.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
 
@@ -32,6 +34,32 @@ namespace btmsrvview.Tests
             Assert.Contains("Available", changed);
             Assert.Contains("Name", changed);
             Assert.False(localDevice.Available);
+            File.Delete(deviceFile);
+        }
+
+        [Fact]
+        public void RadioThatComesUpLateIsStoredThoughAHandlerThrows()
+        {
+            string deviceFile = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("BTMSTACK_DEVICE_FILE", deviceFile);
+            LocalDevice localDevice = LocalDevice.getLocalDevice();
+            localDevice.refreshDeviceInfo();
+            Assert.False(localDevice.Available);
+
+            File.WriteAllLines(deviceFile, new[] { "radio 0x1C010C Local PC" });
+            PropertyChangedEventHandler throwOnName = (sender, e) =>
+            {
+                if (e.PropertyName == "Name")
+                {
+                    throw new InvalidOperationException("not the UI thread");
+                }
+            };
+            localDevice.PropertyChanged += throwOnName;
+            Assert.Throws<InvalidOperationException>(() => localDevice.refreshDeviceInfo());
+            localDevice.PropertyChanged -= throwOnName;
+
+            Assert.True(localDevice.Available);
+            Assert.Equal("Local PC", localDevice.Name);
             File.Delete(deviceFile);
         }
 
