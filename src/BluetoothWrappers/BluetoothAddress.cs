@@ -209,15 +209,17 @@ namespace BluetoothWrappers
             this._byteAddr = remoteDeviceAddress;
 
             this._strAddr = this._byteAddr[(int)BluetoothRadio.BYTE_ARRAY_INDEX.END].ToString("X2", CultureInfo.InvariantCulture);
+            // The array comes least significant byte first, as AsObjectArray hands it to the stack.
             // The END byte is shifted by 40 while the loop shifts by byte index; the two only
-            // agree on placement if END equals BT_ADDRESS_LEN - 1 and that length is six.
+            // agree on placement if END equals BT_ADDRESS_LEN - 1 and that length is six. The text
+            // starts from the END byte, so it reads most significant first like the other forms.
             this._longAddr = ((long)this._byteAddr[(int)BluetoothRadio.BYTE_ARRAY_INDEX.END]) << 40;
 
             for (int index = (int)BluetoothRadio.BYTE_ARRAY_INDEX.START;
                     index < BluetoothRadio.BT_ADDRESS_LEN - 1; index++)
             {
                 this._longAddr += ((long)this._byteAddr[BluetoothRadio.BT_ADDRESS_LEN - index - 2]) << 8 * (BluetoothRadio.BT_ADDRESS_LEN - index - 2);
-                this._strAddr = this._byteAddr[BluetoothRadio.BT_ADDRESS_LEN - index - 2].ToString("X2", CultureInfo.InvariantCulture) + BT_ADDR_SEPARATOR + this._strAddr;
+                this._strAddr = this._strAddr + BT_ADDR_SEPARATOR + this._byteAddr[BluetoothRadio.BT_ADDRESS_LEN - index - 2].ToString("X2", CultureInfo.InvariantCulture);
             }
         }
 

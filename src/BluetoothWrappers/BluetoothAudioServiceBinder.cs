@@ -816,12 +816,14 @@ namespace BluetoothWrappers
                         // The key is created under HKLM when it is missing, which needs write
                         // access to that hive. Any failure here, including lack of access, yields
                         // Disabled.
-                        if (Registry.LocalMachine.OpenSubKey("Software\\Intel\\Bluetooth\\btmsrvview") == null)
-                            Registry.LocalMachine.CreateSubKey("Software\\Intel\\Bluetooth\\btmsrvview");
-                        if (Registry.LocalMachine.OpenSubKey("Software\\Intel\\Bluetooth\\btmsrvview").GetValue("{9D8D0CDA-988C-4348-899C-C371EC89AE30}") == null)
-                            return ServiceState.VDPEnabled;
-                        else
-                            return ServiceState.Disabled;
+                        using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Intel\\Bluetooth\\btmsrvview") ??
+                                                 Registry.LocalMachine.CreateSubKey("Software\\Intel\\Bluetooth\\btmsrvview"))
+                        {
+                            if (key.GetValue("{9D8D0CDA-988C-4348-899C-C371EC89AE30}") == null)
+                                return ServiceState.VDPEnabled;
+                            else
+                                return ServiceState.Disabled;
+                        }
                     }
                     catch (Exception ex) { return ServiceState.Disabled; }
                 }

@@ -90,15 +90,19 @@ namespace BluetoothWrappers
                     {
                         // Every image is re-encoded as JPEG whatever its source format. For
                         // example, photo.png is staged as photo.png.jpg.
-                        var image = System.Drawing.Image.FromFile(fileTransferDlg.FileName);
-                        fullPath += ".jpg";
-                        image.Save(fullPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        using (var image = System.Drawing.Image.FromFile(fileTransferDlg.FileName))
+                        {
+                            fullPath += ".jpg";
+                            image.Save(fullPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        }
                         format = BT_BPP_FORMAT.BT_BPP_FORMAT_JPEG;
                     }
                     // The port is narrowed to byte without a check, so 300 becomes 44. The
                     // argument 1 is passed as a fixed value.
                     bppHelper.PrintFileExWithFormat(fullPath, btAddress.AsObjectArray, (byte)_port,
                                                     1, format);
+                    // A print that goes through clears the error of an earlier one.
+                    State = ServiceState.Idle;
                 }
             }
             catch (COMException comException)
@@ -109,20 +113,25 @@ namespace BluetoothWrappers
                 // we should handle this exception as connection fail in any case.
                 // App may specify the connection fail reason.
 
+                onConnectionFailed(btAddress);
                 return;
             }
             catch (InvalidComObjectException comObj)
             {
 
+                onConnectionFailed(btAddress);
                 return;
             }
             catch (InvalidCastException castEx)
             {
 
+                onConnectionFailed(btAddress);
                 return;
             }
             catch (Exception ex)
             {
+                // A file that cannot be read or staged fails the print as well.
+                onConnectionFailed(btAddress);
                 return;
             }
         }

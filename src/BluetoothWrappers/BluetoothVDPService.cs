@@ -14,7 +14,10 @@ namespace BluetoothWrappers
             _description = (string)Application.Current.FindResource("STR_VDP_SERVICE_DESCRIPTION");
             _group = (string)Application.Current.FindResource("STR_AUDIOVIDEO_GROUP_HEADER");
             // Events come from the shared binder, so the handlers react to VDP events for this
-            // service's state.
+            // service's state. The base constructor subscribed them to the A2DP events, which
+            // would reach these overrides, so that is undone.
+            _audioServiceBinder.A2DPConnected -= onConnected;
+            _audioServiceBinder.A2DPDisconnected -= onDisconnected;
             _audioServiceBinder.VDPConnected += new BluetoothAudioServiceBinder.ConnectedEventHandler(onConnected);
             _audioServiceBinder.VDPDisconnected += new BluetoothAudioServiceBinder.DisconnectedEventHandler(onDisconnected);
             _audioServiceBinder.VDPConnectionFailed += new BluetoothAudioServiceBinder.ConnectionFailEventHandler(onConnectionFailed);
@@ -25,10 +28,14 @@ namespace BluetoothWrappers
 
         public override void connect(BluetoothAddress addr)
         {
-            // Connect is only attempted from Idle; calls in any other state are ignored.
+            // Connect is only attempted from Idle; calls in any other state are ignored. On
+            // success the state waits in Starting for VDPConnected.
             if (_audioServiceBinder != null && State == ServiceState.Idle)
             {
-                _audioServiceBinder.connectToVDP(addr, 0);
+                if (_audioServiceBinder.connectToVDP(addr, 0))
+                {
+                    State = ServiceState.Starting;
+                }
             }
         }
 
@@ -37,7 +44,8 @@ namespace BluetoothWrappers
             if (State == ServiceState.InUse)
             {
                 // For the video source the renderer window is closed instead of calling the
-                // binder; a nonzero WM_CLOSE result returns without changing state.
+                // binder; a nonzero WM_CLOSE result returns without changing state, a zero one
+                // waits in Stopping for the disconnect event.
                 if (_serviceGuid == Defines.BT_GUID_VIDEOSOURCE)
                 {
                     IntPtr hVideoWindow = NativeMethods.FindWindowEx(IntPtr.Zero, 
@@ -56,6 +64,7 @@ namespace BluetoothWrappers
                         {
                             return;
                         }
+                        State = ServiceState.Stopping;
                     }
                 }
                 else if (_serviceGuid == Defines.BT_GUID_VIDEOSINK)

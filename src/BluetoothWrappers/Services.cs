@@ -270,11 +270,11 @@ namespace BluetoothWrappers
 
         protected void internalConnect(BluetoothAddress addr, Boolean isSink)
         {
-            // Connects only from Idle. On success the state waits in Starting for A2DPConnected;
-            // otherwise it stays Idle.
+            // Connects only from Idle, in the one role asked for. On success the state waits in
+            // Starting for A2DPConnected; otherwise it stays Idle.
             if (_audioServiceBinder != null && State == ServiceState.Idle)
             {
-                if ((isSink && _audioServiceBinder.connectToA2DPSink(addr)) || _audioServiceBinder.connectToA2DPSource(addr))
+                if (isSink ? _audioServiceBinder.connectToA2DPSink(addr) : _audioServiceBinder.connectToA2DPSource(addr))
                 {
                     State = ServiceState.Starting;
                     return;

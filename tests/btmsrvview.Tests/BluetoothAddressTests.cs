@@ -23,6 +23,7 @@ namespace btmsrvview.Tests
             BluetoothAddress fromStack = new BluetoothAddress(address.AsObjectArray.Cast<byte>().ToArray());
 
             Assert.Equal(0x001122334455L, fromStack.AsLong);
+            Assert.Equal("00:11:22:33:44:55", fromStack.ToString());
             Assert.True(fromStack.Equals(address));
             Assert.Equal(address.GetHashCode(), fromStack.GetHashCode());
         }
