@@ -73,6 +73,9 @@ namespace btmsrvview
 
         //if LANGID == CH, Sub LANGID check
         private const int CH_T = 0x7C04;
+        private const int CH_TW = 0x0404;
+        private const int CH_HK = 0x0C04;
+        private const int CH_MO = 0x1404;
         /// <summary>
         /// CH_S equals the primary ID itself, so it matches only a LANGID with no sublanguage bits.
         /// </summary>
@@ -102,6 +105,7 @@ namespace btmsrvview
             catch (Win32Exception)
             {
             }
+            p.Dispose();
         }
 
         /// <summary>
@@ -123,12 +127,15 @@ namespace btmsrvview
                 case ARA:
                     return pathsourcename + ARABIC;
                 case CH:
-                    // Only the exact ID 0x7C04 selects traditional Chinese. Every other Chinese
-                    // ID, such as 0x0804, gets simplified.
+                    // The neutral ID 0x7C04 and Taiwan, Hong Kong and Macao select traditional
+                    // Chinese. Every other Chinese ID, such as 0x0804, gets simplified.
                     switch (Language)
                     {
                         case CH_S:
                             return pathsourcename + CHINESE_SIMPLIFIED;
+                        case CH_TW:
+                        case CH_HK:
+                        case CH_MO:
                         case CH_T:
                             return pathsourcename + CHINESE_TRADITIONAL;
                         default:

@@ -55,6 +55,12 @@ namespace btmsrvview
 
         private void RefreshGif()
         {
+            // FramesPerSecond may be set before GifSource; the animation is built once a source
+            // is there.
+            if (_gifSource == null)
+            {
+                return;
+            }
             // GifSource is appended to the pack prefix as written, so it must begin with a slash
             // to form a valid pack URI.
             String path = @"pack://application:,,," + _gifSource;
@@ -68,6 +74,12 @@ namespace btmsrvview
                 _animation.RepeatBehavior = RepeatBehavior.Forever;
                 _animation.SpeedRatio = 2;
                 this.Source = _gifDecoder.Frames[0];
+                // Once playing, a new source or rate replaces the running animation at once, so
+                // the old one never indexes the new decoder's frames.
+                if (isPlaying)
+                {
+                    this.BeginAnimation(FrameIndexProperty, _animation);
+                }
             }
         }
 

@@ -62,9 +62,10 @@ namespace btmsrvview
             {
                 return new BitmapImage(new Uri("images/hInterface.png", UriKind.Relative));
             }
-            // IRMCSYNC shows the sync icon for SyncBackup or PBAP and the restore icon for
-            // SyncRestore. Any other mode falls through to the default.
-            if (serviceGuid.Equals(Defines.BT_GUID_IRMCSYNC))
+            // IRMCSYNC and phonebook access show the sync icon for SyncBackup or PBAP, and
+            // IRMCSYNC the restore icon for SyncRestore. Any other mode falls through to the
+            // default.
+            if (serviceGuid.Equals(Defines.BT_GUID_IRMCSYNC) || serviceGuid.Equals(Defines.BT_GUID_PHONEBOOKACCESSPSE))
             {
                 if (supportedSyncMode == BluetoothSyncService.SyncServiceMode.SyncBackup ||
                     supportedSyncMode == BluetoothSyncService.SyncServiceMode.PBAP)

@@ -653,10 +653,13 @@ namespace btmsrvview
                     {
                         newState = ServiceState.Idle;
 
-                        // Change service state here
-                        foreach ( BluetoothGenericService currentService in _servicePanel.listViewServices.ItemsSource)
+                        // Change service state here, once the service panel shows a list
+                        if (_servicePanel != null && _servicePanel.listViewServices.ItemsSource != null)
                         {
-                            currentService.State = newState;
+                            foreach ( BluetoothGenericService currentService in _servicePanel.listViewServices.ItemsSource)
+                            {
+                                currentService.State = newState;
+                            }
                         }
 
                         // The connected icon shows only whether a remote device object exists.

@@ -26,7 +26,10 @@ namespace btmsrvview
                 // image rather than a cached one.
                 System.IO.MemoryStream imgStream = new System.IO.MemoryStream();
 
-                System.Drawing.SystemIcons.Error.ToBitmap().Save(imgStream, ImageFormat.Png);
+                using (System.Drawing.Bitmap iconBitmap = System.Drawing.SystemIcons.Error.ToBitmap())
+                {
+                    iconBitmap.Save(imgStream, ImageFormat.Png);
+                }
                 PngBitmapDecoder decoder = new System.Windows.Media.Imaging.PngBitmapDecoder(imgStream, System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.Default);
 
                 // The encoded PNG holds a single image, so frame 0 is the whole icon.
@@ -44,7 +47,10 @@ namespace btmsrvview
                 System.IO.MemoryStream imgStream = new System.IO.MemoryStream();
 
                 // The information image is taken from the Asterisk system icon.
-                System.Drawing.SystemIcons.Asterisk.ToBitmap().Save(imgStream, ImageFormat.Png);
+                using (System.Drawing.Bitmap iconBitmap = System.Drawing.SystemIcons.Asterisk.ToBitmap())
+                {
+                    iconBitmap.Save(imgStream, ImageFormat.Png);
+                }
                 PngBitmapDecoder decoder = new System.Windows.Media.Imaging.PngBitmapDecoder(imgStream, System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.Default);
 
                 return decoder.Frames[0];
