@@ -255,8 +255,7 @@ namespace BluetoothWrappers
                 switch (_service.ActiveProfile)
                 {
                     case BT_MEDIA_PROFILE.BT_MEDIA_PROFILE_A2DP: // A2DP
-                        BT_MEDIA_PROFILE_ROLE role = _service.ActiveProfileRole;
-                        switch (role)
+                        switch (_service.ActiveProfileRole)
                         {
                             case BT_MEDIA_PROFILE_ROLE.BT_MEDIA_PROFILE_ROLE_Initiate:
                                 return Defines.BT_GUID_AUDIOSOURCE;
@@ -769,8 +768,7 @@ namespace BluetoothWrappers
             {
                 try
                 {
-                    BT_MEDIA_PROFILE prfl = _service.ActiveProfile;
-                    if (prfl != BT_MEDIA_PROFILE.BT_MEDIA_PROFILE_NONE)
+                    if (_service.ActiveProfile != BT_MEDIA_PROFILE.BT_MEDIA_PROFILE_NONE)
                     {
                         // The service reports the remote address as an object array. Any active
                         // profile counts, so this is true for whichever audio profile is connected

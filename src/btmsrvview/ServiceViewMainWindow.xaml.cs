@@ -74,8 +74,7 @@ namespace btmsrvview
             {
                 // Any assignment, even of the same text, switches to Error and rebuilds the error
                 // panel before the new text is stored.
-                ServiceViewMainWindow.UIState newState = ServiceViewMainWindow.UIState.Error;
-                ChangeState(newState);
+                ChangeState(UIState.Error);
 
                 if (_errorText == value) return;
                 _errorText = value;
@@ -475,17 +474,17 @@ namespace btmsrvview
                 source.CompositionTarget.RenderMode = RenderMode.SoftwareOnly;
             }
 
-            stackPanelRight.DataContext = (ServiceViewMainWindow)this;
-            lRefreshLink.DataContext = (ServiceViewMainWindow)this;
-            lCancelLink.DataContext = (ServiceViewMainWindow)this;
+            stackPanelRight.DataContext = this;
+            lRefreshLink.DataContext = this;
+            lCancelLink.DataContext = this;
 
 
             // The left menu links call the same handlers as the window's own Refresh and Cancel
             // links.
             LeftMenu leftMenu = new LeftMenu(this);
-            leftMenu.lRefreshItem.DataContext = (ServiceViewMainWindow)this;
+            leftMenu.lRefreshItem.DataContext = this;
             leftMenu.hRefreshLink.Click += new RoutedEventHandler(hLinkRefresh_Click);
-            leftMenu.lCancelItem.DataContext = (ServiceViewMainWindow)this;
+            leftMenu.lCancelItem.DataContext = this;
             leftMenu.hCancelLink.Click += new RoutedEventHandler(hLinkCancel_Click);
 
             mainGrid.Children.Add(leftMenu);
@@ -638,7 +637,6 @@ namespace btmsrvview
         private void LocalDevicePropertyChanged(Object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             BluetoothWrappers.LocalDevice currentDevice = BluetoothWrappers.LocalDevice.getLocalDevice();
-            BluetoothWrappers.ServiceState newState;
 
             switch (e.PropertyName)
             {
@@ -647,18 +645,14 @@ namespace btmsrvview
                     break;
 
                 case "Available":
-                    newState = ServiceState.Disabled;
-
                     if (currentDevice.Available)
                     {
-                        newState = ServiceState.Idle;
-
                         // Change service state here, once the service panel shows a list
                         if (_servicePanel != null && _servicePanel.listViewServices.ItemsSource != null)
                         {
                             foreach ( BluetoothGenericService currentService in _servicePanel.listViewServices.ItemsSource)
                             {
-                                currentService.State = newState;
+                                currentService.State = ServiceState.Idle;
                             }
                         }
 
