@@ -40,7 +40,7 @@ namespace BluetoothWrappers
             try
             {
                 IBTBPPHelper bppHelper = new CBTBPPHelperClass();
-                Microsoft.Win32.OpenFileDialog fileTransferDlg = new OpenFileDialog();
+                Microsoft.Win32.OpenFileDialog printFileDlg = new OpenFileDialog();
 
                 ushort formatSupported = 0;
                 // formatSupported is used as a bit mask: bit 0 enables image printing, and bit 1
@@ -48,25 +48,25 @@ namespace BluetoothWrappers
                 // call reports nothing.
                 NativeMethods.MSBtGetBppSupportedFormats(btAddress.ToString(), ref formatSupported);
 
-                fileTransferDlg.Filter = (string)Application.Current.FindResource("STR_DIALOG_FILE_PATTERN_TEXTS") + " (*.txt)|*.txt";
+                printFileDlg.Filter = (string)Application.Current.FindResource("STR_DIALOG_FILE_PATTERN_TEXTS") + " (*.txt)|*.txt";
                 // The images filter is added only when bit 0 is set, which keeps text as filter
                 // index 1 in either case.
                 if ((formatSupported & 1) != 0)
                 {
-                    fileTransferDlg.Filter += "|" + (string)Application.Current.FindResource("STR_DIALOG_FILE_PATTERN_IMAGES") +
+                    printFileDlg.Filter += "|" + (string)Application.Current.FindResource("STR_DIALOG_FILE_PATTERN_IMAGES") +
                                               " (*.bmp;*.emf;*.gif;*.jpg;*.png;*.tif;*.wmf)|*.bmp;*.emf;*.gif;*.jpg;*.png;*.tif;*.wmf";
                 }
 
-                if (fileTransferDlg.ShowDialog() != false)
+                if (printFileDlg.ShowDialog() != false)
                 {
                     // The file is staged in the temp folder under the chosen file's name, which
                     // overwrites any earlier copy with the same name.
-                    string fullPath = Path.GetTempPath() + fileTransferDlg.SafeFileName;
+                    string fullPath = Path.GetTempPath() + printFileDlg.SafeFileName;
                     BT_BPP_FORMAT format;
                     // FilterIndex is 1-based, and 1 is always the text filter.
-                    if (fileTransferDlg.FilterIndex == 1)
+                    if (printFileDlg.FilterIndex == 1)
                     {
-                        string fileData = File.ReadAllText(fileTransferDlg.FileName);
+                        string fileData = File.ReadAllText(printFileDlg.FileName);
                         if ((formatSupported & 2) == 0)
                         {
                             // HTML-encoding runs before the replacements, so the inserted &nbsp;
@@ -90,7 +90,7 @@ namespace BluetoothWrappers
                     {
                         // Every image is re-encoded as JPEG whatever its source format. For
                         // example, photo.png is staged as photo.png.jpg.
-                        using (var image = System.Drawing.Image.FromFile(fileTransferDlg.FileName))
+                        using (var image = System.Drawing.Image.FromFile(printFileDlg.FileName))
                         {
                             fullPath += ".jpg";
                             image.Save(fullPath, System.Drawing.Imaging.ImageFormat.Jpeg);

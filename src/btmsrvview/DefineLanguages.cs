@@ -114,22 +114,22 @@ namespace btmsrvview
         /// </summary>
         public static string getHelpfileName()
         {
-            int Language = NativeMethods.GetUserDefaultUILanguage();
+            int language = NativeMethods.GetUserDefaultUILanguage();
 
             String pathsourcename = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + PATH;
 
             //Convert language spec to help file name
-            int ret = Language & 0x00ff;
+            int primaryLanguage = language & 0x00ff;
             // The low byte is the primary language, so 0x0816 and 0x0416 both reach the Portuguese
             // case as 0x16.
-            switch (ret)
+            switch (primaryLanguage)
             {
                 case ARA:
                     return pathsourcename + ARABIC;
                 case CH:
                     // The neutral ID 0x7C04 and Taiwan, Hong Kong and Macao select traditional
                     // Chinese. Every other Chinese ID, such as 0x0804, gets simplified.
-                    switch (Language)
+                    switch (language)
                     {
                         case CH_S:
                             return pathsourcename + CHINESE_SIMPLIFIED;
@@ -176,7 +176,7 @@ namespace btmsrvview
                 case PL:
                     // Only 0x0416 selects the Brazilian file; every other Portuguese ID gets the
                     // European one.
-                    switch (Language)
+                    switch (language)
                     {
                         case PL_B:
                             return pathsourcename + PORTUGUESE_BRAZILIAN;
