@@ -54,7 +54,7 @@ namespace BluetoothWrappers
                 if ((formatSupported & 1) != 0)
                 {
                     printFileDlg.Filter += "|" + (string)Application.Current.FindResource("STR_DIALOG_FILE_PATTERN_IMAGES") +
-                                              " (*.bmp;*.emf;*.gif;*.jpg;*.png;*.tif;*.wmf)|*.bmp;*.emf;*.gif;*.jpg;*.png;*.tif;*.wmf";
+                                           " (*.bmp;*.emf;*.gif;*.jpg;*.png;*.tif;*.wmf)|*.bmp;*.emf;*.gif;*.jpg;*.png;*.tif;*.wmf";
                 }
 
                 if (printFileDlg.ShowDialog() != false)
